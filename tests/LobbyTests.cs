@@ -1,0 +1,100 @@
+using System;
+using System.IO;
+using System.Linq;
+using FishNet;
+using FishNet.Object;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// Each test starts the program afresh and types lines into it as a user would.
+public class LobbyTests
+{
+    static NetworkObject Me => InstanceFinder.ClientManager.Connection.FirstObject;
+    static Scene MyScene => Me.gameObject.scene;
+    static string[] Texts => Object.FindObjectsOfType<TMP_Text>().Select(t => t.text).ToArray();
+
+    // Hosts a room and gives the RoomInfo in the scene that the player is in then.
+    static RoomInfo Host(string name) {
+        Program.Run("host " + name);
+        return Object.FindObjectsOfType<RoomInfo>().Single(r => r.gameObject.scene.Equals(MyScene));
+    }
+
+    static string Output(Action action) {
+        TextWriter console = Console.Out;
+        StringWriter output = new StringWriter();
+        Console.SetOut(output);
+        action();
+        Console.SetOut(console);
+        return output.ToString();
+    }
+
+    static string Typed(params string[] lines) => Output(() => Array.ForEach(lines, Program.Run));
+
+    static int TestObjectsIn(Scene scene) =>
+        Object.FindObjectsOfType<NetworkObject>().Count(n => n.name == "TestObject" && n.gameObject.scene.Equals(scene));
+
+    [Fact]
+    public void HostingPutsThePlayerInANewRoomWithItsRoomInfo() {
+        Program.Start();
+        RoomInfo room = Host("Alpha");
+        Assert.Equal("Room", MyScene.name);
+        Assert.Equal(MyScene.handle, room.roomHandle.Value);
+        Assert.Equal("Alpha", room.roomName.Value);
+        Assert.InRange(room.roomId.Value, 1000, 9998);
+        Assert.Contains("Room Code: " + room.roomId.Value, Texts);
+        Assert.Same(Me, room.host.Value);
+        Assert.Equal(new[] { Me }, room.player);
+        Assert.DoesNotContain(InstanceFinder.SceneManager.Scenes, s => s.Key.name == "Menu" && s.Value.Contains(Me.Owner));
+        Assert.True(Me.GetComponent<PlayerController>().enabled);
+    }
+
+    [Fact]
+    public void TheRoomListShowsAHostedRoomToAnotherPlayer() {
+        Program.Start();
+        Host("Alpha");
+        Typed("connect", "list");
+        Assert.True(Program.Panel("join").activeSelf);
+        Assert.Contains("Alpha", Texts);
+    }
+
+    [Fact]
+    public void JoiningByCodeFindsTheRoomOrLogsThatItIsMissing() {
+        Program.Start();
+        RoomInfo room = Host("Alpha");
+        Assert.Contains("Room not found", Typed("connect", "join 999"));
+        Assert.Equal("Menu", MyScene.name);
+        Typed("join " + room.roomId.Value);
+        Assert.Equal(room.gameObject.scene, MyScene);
+    }
+
+    [Fact]
+    public void PickingAnEntryOfTheListJoinsItsRoom() {
+        Program.Start();
+        RoomInfo room = Host("Alpha");
+        Typed("connect", "list", "pick 1");
+        Assert.Equal(room.gameObject.scene, MyScene);
+    }
+
+    [Fact]
+    public void PressingPSpawnsATestObjectIntoTheRoomOnlyWhereItsHandleIsKnown() {
+        Program.Start();
+        RoomInfo room = Host("Alpha");
+        Typed("p");
+        Assert.Equal(1, TestObjectsIn(room.gameObject.scene));
+        GameObject testPrefab = Object.FindObjectOfType<RoomManager>().testPrefab;
+        Assert.Contains("handle: 999", Output(() => ObjectSpawner.instance.SpawnObjectToScene(testPrefab, null, 999)));
+        Assert.Single(Object.FindObjectsOfType<NetworkObject>(), n => n.name == "TestObject");
+    }
+
+    [Fact]
+    public void ShowAndHideTurnAPanelOnAndOff() {
+        Program.Start();
+        Typed("show join", "hide create");
+        Assert.True(Program.Panel("join").activeSelf && !Program.Panel("create").activeSelf);
+        Typed("hide join", "show create");
+        Assert.True(!Program.Panel("join").activeSelf && Program.Panel("create").activeSelf);
+    }
+}
