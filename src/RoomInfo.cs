@@ -69,7 +69,7 @@ public class RoomInfo : NetworkBehaviour
     }
 
     void AddHandle(int handle,Scene _scene){
-
+        if(_scene.handle != base.gameObject.scene.handle) return;
         roomHandle.Value = handle;
     }
 }

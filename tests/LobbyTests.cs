@@ -61,13 +61,16 @@ public class LobbyTests
     }
 
     [Fact]
-    public void JoiningByCodeFindsTheRoomOrLogsThatItIsMissing() {
+    public void JoiningByCodeFindsTheRoomAmongOthersOrLogsThatItIsMissing() {
         Program.Start();
-        RoomInfo room = Host("Alpha");
+        RoomInfo alpha = Host("Alpha");
+        Typed("connect");
+        Host("Beta");
         Assert.Contains("Room not found", Typed("connect", "join 999"));
         Assert.Equal("Menu", MyScene.name);
-        Typed("join " + room.roomId.Value);
-        Assert.Equal(room.gameObject.scene, MyScene);
+        Typed("join " + alpha.roomId.Value, "p");
+        Assert.Equal(alpha.gameObject.scene, MyScene);
+        Assert.Equal(1, TestObjectsIn(alpha.gameObject.scene));
     }
 
     [Fact]
