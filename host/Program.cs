@@ -27,7 +27,7 @@ public static class Program
             } catch (Exception e) {
                 Debug.Log(e.GetType().Name + ": " + e.Message);
             }
-            Console.WriteLine("-- join panel shown: " + Panel("join").activeSelf + ", create panel shown: " + Panel("create").activeSelf);
+            Console.WriteLine("-- join panel: " + Panel("join").activeSelf + ", create panel: " + Panel("create").activeSelf);
             foreach (TMP_Text text in Object.FindObjectsOfType<TMP_Text>().Where(Holds))
                 Console.WriteLine("-- " + text.name + ": " + text.text);
             Scene scene = InstanceFinder.ClientManager.Connection.FirstObject.gameObject.scene;
@@ -77,7 +77,7 @@ public static class Program
             case "host": Field<TMP_InputField>("roomNameInput").text = arg; lobby.HostBtn(); break;
             case "list": lobby.OpenLobbyList(); break;
             case "join": Field<TMP_InputField>("roomCodeInput").text = arg; lobby.JoinByButton(); break;
-            case "pick": Field<Transform>("listContainer").GetChild(int.Parse(arg) - 1).GetComponent<RoomListEntry>().JoinBtn(); break;
+            case "pick": Object.FindObjectsOfType<RoomListEntry>()[int.Parse(arg) - 1].JoinBtn(); break;
             case "show": lobby.EnableUI(Panel(arg)); break;
             case "hide": lobby.DisableUI(Panel(arg)); break;
             case "p": Input.key = KeyCode.P; break;
@@ -96,7 +96,7 @@ public static class Program
 
     // A new connection in the Menu with its own Player; the console acts for it from now on.
     static void Connect() {
-        NetworkConnection conn = new NetworkConnection();
+        NetworkConnection conn = new();
         Scene menu = lobby.gameObject.scene;
         InstanceFinder.ClientManager.Connection = conn;
         InstanceFinder.SceneManager.LoadConnectionScenes(conn, new SceneLoadData(new SceneLookupData(menu.handle, "Menu")));
@@ -107,7 +107,7 @@ public static class Program
     static bool Holds(Component c) => c.gameObject.scene.handle == 0
         || InstanceFinder.SceneManager.Scenes[c.gameObject.scene].Contains(InstanceFinder.ClientManager.Connection);
 
-    // An object kept out of the world, with the given component (and a NetworkObject for a NetworkBehaviour).
+    // An object out of the world with the given component, and a NetworkObject for a NetworkBehaviour.
     static T Make<T>(string name, Component parent = null) where T : Component, new() {
         GameObject g = new GameObject(name);
         g.transform.SetParent(parent?.transform);

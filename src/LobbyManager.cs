@@ -73,6 +73,9 @@ public class LobbyManager : NetworkBehaviour
     }
     [TargetRpc]
     public void SendListToTarget(NetworkConnection conn, List<RoomInfoContainer> t){
+        foreach(Transform child in listContainer){
+            Destroy(child.gameObject);
+        }
         for(int i = 0; i<t.Count; i++){
             GameObject g = Instantiate(roomListEntry).gameObject;
             g.transform.SetParent(listContainer);
@@ -113,7 +116,7 @@ public class LobbyManager : NetworkBehaviour
         }
 
         if(nob == null) return;
-
+        roomInfoList.FindLast(t => t.roomId.Value == roomCode).AddPlayer(nob);
         LoadScene(nob, id, false);
         
     }   

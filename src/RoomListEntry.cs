@@ -14,7 +14,7 @@ public class RoomListEntry : MonoBehaviour {
         roomInfo = rInfo;
         lobbyManager = lobby;
         lobbyName.text = roomInfo.roomName;
-        playerCount.text = "implement kar";
+        playerCount.text = roomInfo.player.Count.ToString();
     }
 
     public void JoinBtn(){

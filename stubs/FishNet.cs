@@ -1,4 +1,4 @@
-// Stand-in for FishNet in host mode: one process is the server and all its clients, so an RPC runs in place.
+// Stand-in for FishNet in host mode: one process is the server and its clients, so an RPC runs in place.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,7 +25,7 @@ namespace FishNet
         public readonly ClientManager ClientManager = new();
     }
 
-    public class ClientManager { public NetworkConnection Connection; } // the local client's, set by the start
+    public class ClientManager { public NetworkConnection Connection; } // the local client's
 
     public class ServerManager
     {
@@ -87,7 +87,7 @@ namespace FishNet.Managing.Scened
 {
     public class SceneManager
     {
-        public readonly Dictionary<string, GameObject> Content = new(); // set by the start
+        public readonly Dictionary<string, GameObject> Content = new();
         public readonly Dictionary<Scene, HashSet<NetworkConnection>> Scenes = new();
         public event Action<SceneLoadEndEventArgs> OnLoadEnd;
         int lastHandle;
@@ -107,7 +107,7 @@ namespace FishNet.Managing.Scened
                     nob.gameObject.scene = scene;
             }
             // A client's own handler hears only its connection's loads.
-            foreach (Action<SceneLoadEndEventArgs> handler in OnLoadEnd?.GetInvocationList() ?? new Delegate[0])
+            foreach (Action<SceneLoadEndEventArgs> handler in OnLoadEnd?.GetInvocationList() ?? [])
                 if (!(handler.Target is NetworkBehaviour b) || b.Owner == null || b.Owner == conn)
                     handler(new SceneLoadEndEventArgs { LoadedScenes = made.ToArray() });
         }
@@ -137,9 +137,9 @@ namespace FishNet.Managing.Scened
         public readonly SceneLookupData[] SceneLookupDatas;
         public readonly LoadOptions Options = new();
         public PreferredScene PreferredActiveScene;
-        public NetworkObject[] MovedNetworkObjects = new NetworkObject[0];
+        public NetworkObject[] MovedNetworkObjects = [];
         public ReplaceOption ReplaceScenes;
-        public SceneLoadData(SceneLookupData lookup) => SceneLookupDatas = new[] { lookup };
+        public SceneLoadData(SceneLookupData lookup) => SceneLookupDatas = [lookup];
     }
 
     public class LoadOptions { public bool AllowStacking; }

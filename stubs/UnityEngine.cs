@@ -11,7 +11,7 @@ namespace UnityEngine
     {
         internal const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        // Copies the object and its children, their public and [SerializeField] fields pointing inside at the copies.
+        // Copies the object and its children, pointing references inside it at the copies.
         public static T Instantiate<T>(T original) where T : Object {
             Dictionary<Object, Object> map = new();
             GameObject.Copy((original as Component)?.gameObject ?? original as GameObject, map);
@@ -26,6 +26,13 @@ namespace UnityEngine
             foreach (Component c in map.Values.OfType<Component>())
                 c.Run("Awake");
             return (T)map[original];
+        }
+
+        public static void Destroy(GameObject g) {
+            GameObject.world.Remove(g);
+            foreach (Transform child in g.transform)
+                Destroy(child.gameObject);
+            g.transform.SetParent(null);
         }
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().LastOrDefault();
@@ -86,12 +93,12 @@ namespace UnityEngine
             GetType().GetMethod(message, All, Type.EmptyTypes)?.Invoke(this, BindingFlags.DoNotWrapExceptions, null, null, null);
     }
 
-    public class Transform : Component
+    public class Transform : Component, System.Collections.IEnumerable
     {
         internal readonly List<Transform> children = new();
         public Transform parent { get; private set; }
         public Vector3 localScale = Vector3.one;
-        public Transform GetChild(int index) => children[index];
+        public System.Collections.IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         public void SetParent(Transform p) {
             parent?.children.Remove(this);
@@ -110,7 +117,7 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static KeyCode key; // the key that the start pressed in this frame
+        public static KeyCode key; // pressed in this frame, set by the start
         public static bool GetKeyDown(KeyCode k) => k == key;
     }
 

@@ -9,14 +9,13 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Each test starts the program afresh and types lines into it as a user would.
 public class LobbyTests
 {
     static NetworkObject Me => InstanceFinder.ClientManager.Connection.FirstObject;
     static Scene MyScene => Me.gameObject.scene;
     static string[] Texts => Object.FindObjectsOfType<TMP_Text>().Select(t => t.text).ToArray();
 
-    // Hosts a room and gives the RoomInfo in the scene that the player is in then.
+    // The RoomInfo in the room that the player hosts.
     static RoomInfo Host(string name) {
         Program.Run("host " + name);
         return Object.FindObjectsOfType<RoomInfo>().Single(r => r.gameObject.scene.Equals(MyScene));
@@ -24,7 +23,7 @@ public class LobbyTests
 
     static string Output(Action action) {
         TextWriter console = Console.Out;
-        StringWriter output = new StringWriter();
+        StringWriter output = new();
         Console.SetOut(output);
         action();
         Console.SetOut(console);
@@ -52,15 +51,6 @@ public class LobbyTests
     }
 
     [Fact]
-    public void TheRoomListShowsAHostedRoomToAnotherPlayer() {
-        Program.Start();
-        Host("Alpha");
-        Typed("connect", "list");
-        Assert.True(Program.Panel("join").activeSelf);
-        Assert.Contains("Alpha", Texts);
-    }
-
-    [Fact]
     public void JoiningByCodeFindsTheRoomAmongOthersOrLogsThatItIsMissing() {
         Program.Start();
         RoomInfo alpha = Host("Alpha");
@@ -74,11 +64,17 @@ public class LobbyTests
     }
 
     [Fact]
-    public void PickingAnEntryOfTheListJoinsItsRoom() {
+    public void TheListShowsEachRoomOnceWithItsPlayerCountAndPickingAnEntryJoinsIt() {
         Program.Start();
         RoomInfo room = Host("Alpha");
-        Typed("connect", "list", "pick 1");
+        string code = "Room Code: " + room.roomId.Value;
+        Typed("connect", "list");
+        Assert.True(Program.Panel("join").activeSelf);
+        Assert.Equal(new[] { code, "Alpha", "1" }, Texts);
+        Typed("pick 1");
         Assert.Equal(room.gameObject.scene, MyScene);
+        Typed("connect", "list");
+        Assert.Equal(new[] { code, "Alpha", "2" }, Texts);
     }
 
     [Fact]
