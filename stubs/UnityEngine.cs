@@ -76,7 +76,7 @@ namespace UnityEngine
             map[original.transform] = copy.transform;
             foreach (Component c in original.components.Skip(1))
                 map[c] = copy.Attach((Component)Activator.CreateInstance(c.GetType()));
-            foreach (Transform child in original.transform.children)
+            foreach (Transform child in original.transform)
                 Copy(child.gameObject, map).transform.SetParent(copy.transform);
             return copy;
         }
@@ -95,7 +95,7 @@ namespace UnityEngine
 
     public class Transform : Component, System.Collections.IEnumerable
     {
-        internal readonly List<Transform> children = new();
+        readonly List<Transform> children = new();
         public Transform parent { get; private set; }
         public Vector3 localScale = Vector3.one;
         public System.Collections.IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
