@@ -92,7 +92,7 @@ public static class Program
         Input.key = KeyCode.None;
     }
 
-    public static GameObject Panel(string name) => Field<GameObject>(name == "join" ? "joinLobbyUI" : "createLobbyUI");
+    public static GameObject Panel(string name) => Field<GameObject>(name + "LobbyUI");
 
     // A new connection in the Menu with its own Player; the console acts for it from now on.
     static void Connect() {
