@@ -91,19 +91,19 @@ public class LobbyManager : NetworkBehaviour
     
 
     public void JoinByButton(){
-        int roomCode = int.Parse(roomCodeInput.text);
+        if(!int.TryParse(roomCodeInput.text, out int roomCode)) return;
         Join(roomCode);
     }
 
     public void Join(int roomCode){
         NetworkObject nob = GetLocalPlayer();
         if(nob == null) return;
-        JoinScene(nob,roomCode);
+        JoinScene(nob,roomCode,base.LocalConnection);
         
     }
 
     [ServerRpc(RequireOwnership = false)]
-    public void JoinScene(NetworkObject nob, int roomCode){
+    public void JoinScene(NetworkObject nob, int roomCode, NetworkConnection conn){
         int id = -1;
         foreach(RoomInfo t in roomInfoList){
             if(t.roomId.Value == roomCode){
@@ -115,7 +115,7 @@ public class LobbyManager : NetworkBehaviour
             return;
         }
 
-        if(nob == null) return;
+        if(nob == null || nob.Owner != conn) return;
         roomInfoList.FindLast(t => t.roomId.Value == roomCode).AddPlayer(nob);
         LoadScene(nob, id, false);
         
@@ -124,11 +124,12 @@ public class LobbyManager : NetworkBehaviour
     public void HostBtn(){
         NetworkObject nob = GetLocalPlayer();
         if(nob == null) return;
-        HostScene(nob, roomNameInput.text);
+        HostScene(nob, roomNameInput.text, base.LocalConnection);
     }
 
     [ServerRpc(RequireOwnership = false)]
-    public void HostScene(NetworkObject nob, string _roomName){
+    public void HostScene(NetworkObject nob, string _roomName, NetworkConnection conn){
+        if(nob.Owner != conn) return;
         InstanceFinder.SceneManager.OnLoadEnd += RegisterScenes;
         roomName = _roomName;
         LoadScene(nob, 0, true);

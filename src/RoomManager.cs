@@ -36,7 +36,7 @@ public class RoomManager : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if(Input.GetKeyDown(KeyCode.P)){
+        if(Input.GetKeyDown(KeyCode.P) && roomInfo != null){
             ObjectSpawner.instance.SpawnObjectToScene(testPrefab, null, roomInfo.roomHandle.Value);
         }
     }

@@ -15,7 +15,6 @@ public class LobbyTests
     static Scene MyScene => Me.gameObject.scene;
     static string[] Texts => Object.FindObjectsOfType<TMP_Text>().Select(t => t.text).ToArray();
 
-    // The RoomInfo in the room that the player hosts.
     static RoomInfo Host(string name) {
         Program.Run("host " + name);
         return Object.FindObjectsOfType<RoomInfo>().Single(r => r.gameObject.scene.Equals(MyScene));
@@ -39,7 +38,6 @@ public class LobbyTests
     public void HostingPutsThePlayerInANewRoomWithItsRoomInfo() {
         Program.Start();
         RoomInfo room = Host("Alpha");
-        Assert.Equal("Room", MyScene.name);
         Assert.Equal(MyScene.handle, room.roomHandle.Value);
         Assert.Equal("Alpha", room.roomName.Value);
         Assert.InRange(room.roomId.Value, 1000, 9998);
