@@ -105,9 +105,11 @@ public class LobbyManager : NetworkBehaviour
     [ServerRpc(RequireOwnership = false)]
     public void JoinScene(NetworkObject nob, int roomCode, NetworkConnection conn){
         int id = -1;
+        RoomInfo room = null;
         foreach(RoomInfo t in roomInfoList){
             if(t.roomId.Value == roomCode){
                 id = t.roomHandle.Value;
+                room = t;
             }
         }
         if(id == -1){
@@ -116,7 +118,7 @@ public class LobbyManager : NetworkBehaviour
         }
 
         if(nob == null || nob.Owner != conn) return;
-        roomInfoList.FindLast(t => t.roomId.Value == roomCode).AddPlayer(nob);
+        room.AddPlayer(nob);
         LoadScene(nob, id, false);
         
     }   
